@@ -62,11 +62,16 @@ namespace Gv_lcd_fw_update.Tests
         [Fact]
         public void Detect_NoDevice_FallsBackToCacheOnly()
         {
-            StubDevice.Reset();
             WriteTemp("Vendor=Nuvoton\r\nFWVersion=B1\r\n");
+            // A zero vendor byte counts as no answer.
+            StubDevice.Reset(device: _apA2.ToString("X2"), vendor: "00");
             Assert.True(Detect(out LcdFwVersionKind kind, out string vendor));
             Assert.Equal(LcdFwVersionKind.B1, kind);
             Assert.Equal("Nuvoton", vendor);
+
+            StubDevice.Reset();
+            Assert.True(Detect(out kind, out _));
+            Assert.Equal(LcdFwVersionKind.B1, kind);
 
             File.Delete(TempFile);
             Assert.False(Detect(out kind, out _));
