@@ -92,13 +92,13 @@ namespace Gv_lcd_fw_update
             Environment.Exit(0);
         }
 
-        private void Flashing()
+        private async void Flashing()
         {
             try
             {
                 // All work runs on a pool thread, and every UI update goes through
-                // Dispatcher.Invoke.
-                Task.Run(() =>
+                // Dispatcher.Invoke. Awaiting it brings an exception of the task to the catch below.
+                await Task.Run(() =>
                 {
                     if (!SqliteUtil.ConnectToDatabase(AppDomain.CurrentDomain.BaseDirectory + "config", out SQLiteConnection dataConnection))
                     {
@@ -123,7 +123,7 @@ namespace Gv_lcd_fw_update
                     // JSON object.
                     JObject parseInfo = Newtonsoft.Json.Linq.JObject.Parse(dbInfos);
 
-                    if (parseInfo.Property("Info") == null || parseInfo.Property("Info").ToString() == "")
+                    if (parseInfo.Property("Info") == null || parseInfo.Property("Info").Value.ToString() == "")
                     {
                         LogUtil.Error("Gv_lcd_fw_update.MainWindow", "Flashing JObject.Parse fail");
                         Dispatcher.Invoke(() =>
@@ -169,12 +169,30 @@ namespace Gv_lcd_fw_update
                     if (!GvDisplayApi.Free())
                     {
                         LogUtil.Error("MainWindow", "GvDisplayApi Free fail");
+                        Dispatcher.Invoke(() =>
+                        {
+                            tb_Content.Text = "Flash fail,GvDisplay Free fail!";
+                            btn_Close.Visibility = Visibility.Visible;
+                        });
+                        if (_IsSilentInstall)
+                        {
+                            Environment.Exit(0);
+                        }
                         return;
                     }
 
                     if (!GvDisplayApi.Init())
                     {
                         LogUtil.Error("MainWindow", "GvDisplayApi Init fail");
+                        Dispatcher.Invoke(() =>
+                        {
+                            tb_Content.Text = "Flash fail,GvDisplay Init fail!";
+                            btn_Close.Visibility = Visibility.Visible;
+                        });
+                        if (_IsSilentInstall)
+                        {
+                            Environment.Exit(0);
+                        }
                         return;
                     }
 
@@ -405,6 +423,15 @@ namespace Gv_lcd_fw_update
             catch (Exception ex)
             {
                 LogUtil.Error("Gv_lcd_fw_update.MainWindow", $"Flashing fail:{ex.Message}");
+                Dispatcher.Invoke(() =>
+                {
+                    tb_Content.Text = "Flash fail!";
+                    btn_Close.Visibility = Visibility.Visible;
+                });
+                if (_IsSilentInstall)
+                {
+                    Environment.Exit(0);
+                }
             }
         }
 
@@ -696,7 +723,7 @@ namespace Gv_lcd_fw_update
                     var stream = Application.GetResourceStream(new Uri($"pack://application:,,,/Gv_lcd_fw_update;component/resource/{lcdResource[i]}"));
                     if (stream != null)
                     {
-                        Stream fromStream = stream.Stream;
+                        using (Stream fromStream = stream.Stream)
                         using (FileStream toStream = File.Create(AppDomain.CurrentDomain.BaseDirectory + lcdResource[i]))
                         {
                             fromStream.CopyTo(toStream);

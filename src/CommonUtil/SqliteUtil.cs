@@ -97,16 +97,18 @@ namespace Gv_lcd_fw_update.CommonUtil
             try
             {
                 string sql = "select * from " + @sTableName;
-                SQLiteCommand command = new SQLiteCommand(sql, m_dbConnection);
-                SQLiteDataReader reader = command.ExecuteReader();
-                string sRet = "";
-                // All rows are read and the last one wins. An empty table gives "", and a missing
-                // column gives "" after logging.
-                while (reader.Read())
+                using (SQLiteCommand command = new SQLiteCommand(sql, m_dbConnection))
+                using (SQLiteDataReader reader = command.ExecuteReader())
                 {
-                    sRet = reader[sColumnName].ToString();
+                    string sRet = "";
+                    // All rows are read and the last one wins. An empty table gives "", and a missing
+                    // column gives "" after logging.
+                    while (reader.Read())
+                    {
+                        sRet = reader[sColumnName].ToString();
+                    }
+                    return sRet;
                 }
-                return sRet;
             }
             catch (Exception e)
             {
