@@ -121,7 +121,7 @@ namespace Gv_lcd_fw_update
 
                     // The stored row is JSON whose "Info" value is parsed again below as a second
                     // JSON object.
-                    JObject parseInfo = Newtonsoft.Json.Linq.JObject.Parse(dbInfos);
+                    JObject parseInfo = JObject.Parse(dbInfos);
 
                     if (parseInfo.Property("Info") == null || parseInfo.Property("Info").Value.ToString() == "")
                     {
@@ -139,16 +139,16 @@ namespace Gv_lcd_fw_update
                         return;
                     }
 
-                    JObject infoObject = Newtonsoft.Json.Linq.JObject.Parse(parseInfo["Info"].ToString());
+                    JObject infoObject = JObject.Parse(parseInfo["Info"].ToString());
                     string sCfgFWVersionNumber = infoObject["FW_Ver"].ToString();
                     string sCfgFWFileName = infoObject["FW_File"].ToString();
                     string sCfgModelSSID = infoObject["Model_SSID"].ToString().ToUpper();
                     // A missing per-kind size falls back to FW_FileSize, and a missing FW_FileSize
                     // gives 0. A size of 0 turns the size check off later.
                     long nAPFileSizeBase = infoObject["FW_FileSize"] != null ? long.Parse(infoObject["FW_FileSize"].ToString()) : 0;
-                    long nAPFileSizeA1 = infoObject["FW_FileSize_A1"] != null ? long.Parse(infoObject["FW_FileSize_A1"].ToString()) : (long)nAPFileSizeBase;
-                    long nAPFileSizeA2Cfg = infoObject["FW_FileSize_A2"] != null ? long.Parse(infoObject["FW_FileSize_A2"].ToString()) : (long)nAPFileSizeBase;
-                    long nAPFileSizeB1Cfg = infoObject["FW_FileSize_B1"] != null ? long.Parse(infoObject["FW_FileSize_B1"].ToString()) : (long)nAPFileSizeBase;
+                    long nAPFileSizeA1 = infoObject["FW_FileSize_A1"] != null ? long.Parse(infoObject["FW_FileSize_A1"].ToString()) : nAPFileSizeBase;
+                    long nAPFileSizeA2Cfg = infoObject["FW_FileSize_A2"] != null ? long.Parse(infoObject["FW_FileSize_A2"].ToString()) : nAPFileSizeBase;
+                    long nAPFileSizeB1Cfg = infoObject["FW_FileSize_B1"] != null ? long.Parse(infoObject["FW_FileSize_B1"].ToString()) : nAPFileSizeBase;
                     // These keys are required. For a missing key the indexer returns null and
                     // ToString throws.
                     int nIAP_CodeSize = int.Parse(infoObject["IAP_CODE_SIZE"].ToString());
@@ -637,7 +637,7 @@ namespace Gv_lcd_fw_update
             int nAPFileSize, int nI2C_Speed, string sCfgFWFilePath, string sCfgFWVersion)
         {
             CancellationTokenSource cts = null;
-            System.Threading.Tasks.Task task = null;
+            Task task = null;
             try
             {
                 cts = new CancellationTokenSource();

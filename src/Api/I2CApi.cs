@@ -62,7 +62,7 @@ namespace Gv_lcd_fw_update.Api
         {
             try
             {
-                return GvLedFWUpdateDll.I2CInitial(nIAPCodeSize) == 0 ? true : false;
+                return GvLedFWUpdateDll.I2CInitial(nIAPCodeSize) == 0;
             }
             catch (Exception e)
             {
@@ -78,7 +78,7 @@ namespace Gv_lcd_fw_update.Api
         {
             try
             {
-                return GvLedFWUpdateDll.I2CReadFWVersion(nAPAddress, nAPDataSize, nI2C_Speed, ref fFWVersion) == 0 ? true : false;
+                return GvLedFWUpdateDll.I2CReadFWVersion(nAPAddress, nAPDataSize, nI2C_Speed, ref fFWVersion) == 0;
             }
             catch (Exception e)
             {
@@ -95,7 +95,7 @@ namespace Gv_lcd_fw_update.Api
         {
             try
             {
-                return GvLedFWUpdateDll.I2CAPChangeToIAP(nAPAddress) == 0 ? true : false;
+                return GvLedFWUpdateDll.I2CAPChangeToIAP(nAPAddress) == 0;
             }
             catch (Exception e)
             {
@@ -108,7 +108,7 @@ namespace Gv_lcd_fw_update.Api
         {
             try
             {
-                return GvLedFWUpdateDll.I2CIAPChangeToErase12ByteMode(nIAPAddress) == 0 ? true : false;
+                return GvLedFWUpdateDll.I2CIAPChangeToErase12ByteMode(nIAPAddress) == 0;
             }
             catch (Exception e)
             {
@@ -124,7 +124,7 @@ namespace Gv_lcd_fw_update.Api
         {
             try
             {
-                return GvLedFWUpdateDll.I2CIAPSetAPFlashTable(nAPFileSize) == 0 ? true : false;
+                return GvLedFWUpdateDll.I2CIAPSetAPFlashTable(nAPFileSize) == 0;
             }
             catch (Exception e)
             {
@@ -137,7 +137,7 @@ namespace Gv_lcd_fw_update.Api
         {
             try
             {
-                return GvLedFWUpdateDll.I2CIAPSubmitCRCAP(nIAPAddress) == 0 ? true : false;
+                return GvLedFWUpdateDll.I2CIAPSubmitCRCAP(nIAPAddress) == 0;
             }
             catch (Exception e)
             {
@@ -150,7 +150,7 @@ namespace Gv_lcd_fw_update.Api
         {
             try
             {
-                return GvLedFWUpdateDll.I2CIAPFlashAP12ByteMode(nIAPAddress) == 0 ? true : false;
+                return GvLedFWUpdateDll.I2CIAPFlashAP12ByteMode(nIAPAddress) == 0;
             }
             catch (Exception e)
             {
@@ -163,7 +163,7 @@ namespace Gv_lcd_fw_update.Api
         {
             try
             {
-                return GvLedFWUpdateDll.I2CIAPChangeToAP(nIAPAddress) == 0 ? true : false;
+                return GvLedFWUpdateDll.I2CIAPChangeToAP(nIAPAddress) == 0;
             }
             catch (Exception e)
             {
