@@ -13,41 +13,41 @@ namespace Gv_lcd_fw_update.Models.GvDisplay
     {
         public int nNumCards;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Default.GVDISP_CARD_MAXNUM)]
         public VGA_TYPE[] nCardTypes;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Default.GVDISP_CARD_MAXNUM)]
         public int[] nMemorySizes;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Default.GVDISP_CARD_MAXNUM)]
         public UInt16[] wVIDs;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Default.GVDISP_CARD_MAXNUM)]
         public UInt16[] wDIDs;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Default.GVDISP_CARD_MAXNUM)]
         public UInt16[] wSSIDs;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Default.GVDISP_CARD_MAXNUM)]
         public UInt16[] wSVIDs;
 
         /// <summary>
         /// The text fields are flat buffers holding one fixed-width slot per card, so card i starts
         /// at i * width. For example, card 2's path begins at index 200.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10 * 100)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Default.GVDISP_CARD_MAXNUM * 100)]
         public char[] szDevInsPath;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10 * 64)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Default.GVDISP_CARD_MAXNUM * 64)]
         public char[] szDevDescs;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10 * 32)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Default.GVDISP_CARD_MAXNUM * 32)]
         public char[] szDrvDates;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10 * 32)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Default.GVDISP_CARD_MAXNUM * 32)]
         public char[] szDrvVersions;
 
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 10)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Default.GVDISP_CARD_MAXNUM)]
         public GVDISP_VGA_LOC[] stLocs;
 
         // 初始化
@@ -55,17 +55,17 @@ namespace Gv_lcd_fw_update.Models.GvDisplay
         {
             // These lengths must stay equal to the SizeConst values above.
             nNumCards        = 0;
-            nCardTypes       = new VGA_TYPE[10];
-            nMemorySizes     = new int[10];
-            wVIDs            = new UInt16[10];
-            wDIDs            = new UInt16[10];
-            wSSIDs           = new UInt16[10];
-            wSVIDs           = new UInt16[10];
-            szDevInsPath     = new char[10 * 100]; // MAX_DISP_VGA_CARDS, MAX_DIS_DEVPATH_LEN
-            szDevDescs       = new char[10 * 64 ]; // MAX_DISP_VGA_CARDS, 64
-            szDrvDates       = new char[10 * 32 ]; // MAX_DISP_VGA_CARDS, 32
-            szDrvVersions    = new char[10 * 32 ]; // MAX_DISP_VGA_CARDS, 32
-            stLocs           = new GVDISP_VGA_LOC[10];
+            nCardTypes       = new VGA_TYPE[Default.GVDISP_CARD_MAXNUM];
+            nMemorySizes     = new int[Default.GVDISP_CARD_MAXNUM];
+            wVIDs            = new UInt16[Default.GVDISP_CARD_MAXNUM];
+            wDIDs            = new UInt16[Default.GVDISP_CARD_MAXNUM];
+            wSSIDs           = new UInt16[Default.GVDISP_CARD_MAXNUM];
+            wSVIDs           = new UInt16[Default.GVDISP_CARD_MAXNUM];
+            szDevInsPath     = new char[Default.GVDISP_CARD_MAXNUM * 100]; // MAX_DISP_VGA_CARDS, MAX_DIS_DEVPATH_LEN
+            szDevDescs       = new char[Default.GVDISP_CARD_MAXNUM * 64 ]; // MAX_DISP_VGA_CARDS, 64
+            szDrvDates       = new char[Default.GVDISP_CARD_MAXNUM * 32 ]; // MAX_DISP_VGA_CARDS, 32
+            szDrvVersions    = new char[Default.GVDISP_CARD_MAXNUM * 32 ]; // MAX_DISP_VGA_CARDS, 32
+            stLocs           = new GVDISP_VGA_LOC[Default.GVDISP_CARD_MAXNUM];
         }
 
         /// <summary>
