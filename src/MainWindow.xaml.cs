@@ -62,7 +62,7 @@ namespace Gv_lcd_fw_update
 
             // Must run before Flashing. It writes the config database, firmware images and
             // libraries beside the executable, replacing files already there.
-            DisposeResource();
+            ExtractResource();
 
             string[] args = Environment.GetCommandLineArgs();
             // Only an exact "-s" as the first argument selects silent mode. The window then stays
@@ -712,7 +712,7 @@ namespace Gv_lcd_fw_update
         /// Copies each embedded resource beside the executable. One try covers the whole loop, so
         /// the first failure leaves the later files unwritten and is only logged.
         /// </summary>
-        private void DisposeResource()
+        private void ExtractResource()
         {
             try
             {
@@ -733,7 +733,7 @@ namespace Gv_lcd_fw_update
             }
             catch (Exception ex)
             {
-                LogUtil.Error("Gv_lcd_fw_update.MainWindow", $"DisposeResource fail:{ex.Message}");
+                LogUtil.Error("Gv_lcd_fw_update.MainWindow", $"ExtractResource fail:{ex.Message}");
             }
         }
     }
